@@ -1,0 +1,6 @@
+public enum Export
+{
+    Auto = 0,
+    Static = 1,
+    Sealed = 2
+}

@@ -1,0 +1,4 @@
+namespace Module
+{
+    public delegate void Work();
+}

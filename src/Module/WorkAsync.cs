@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+namespace Module
+{
+    public delegate IEnumerable<Asyncable> WorkAsync();
+}
