@@ -146,17 +146,25 @@ namespace Module
 		[NotExport]
 		public static void PlaySound(string name, Vector3 position)
 		{
-			
+			if(!enabledEffect)
+				return;
+
+			AudioSource source = GetSoundSource();
+			playlist.Add(source);
+
+			source.transform.position = position;
+			source.spatialBlend = 1;
+			source.PlayOneShot(Resource.Load(name) as AudioClip);
 		}
 		
 		public static void PlaySound(string name, float x, float y, float z)
 		{
-	
+			PlaySound(name, new Vector3(x, y, z));
 		}
 		
 		public static void PlaySound(string name, Entity entity)
 		{
-			
+			PlaySound(name, entity.transform.position);
 		}
 
 		// ---------------------------------

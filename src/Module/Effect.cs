@@ -15,6 +15,12 @@ namespace Module
 
 		protected override void Load(string path, Work complete) {
 			motion = Motion.Load(path, transform);
+
+			if(complete != null) {
+				WorkAction work = WorkAction.Acquire();
+				work.work = complete;
+				TinyMUD.Loop.Idle(work.action);
+			}
 		}
 
 		/// <summary>

@@ -115,6 +115,7 @@ namespace Module
         public static Player Create(int id, int resid)
         {
             var player = Pool.Acquire<Player>();
+            player.transform.parent = Actors;
             player.Define = resid;
             player.define = GetDefine(resid);
             player.Load(id);

@@ -223,6 +223,11 @@ namespace TinyMUD
       if (closed)
         return;
       closed = true;
+      try
+      {
+        socket.Shutdown(SocketShutdown.Both);
+      }
+      catch (SocketException) { }
       socket.Dispose();
       manager.Closed(this);
     }
