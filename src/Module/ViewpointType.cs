@@ -95,6 +95,7 @@ namespace Module
       // The replacement takes over the same node, so its position in the stack is kept.
       curr.Node.Value = replace;
       next.Node = curr.Node;
+      curr.Node = null;
       control.Unload();
       replace.Load();
 
