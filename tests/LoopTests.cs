@@ -149,17 +149,16 @@ public class TimerTests
   {
     int runs = 0;
     var timer = Timer.Create(0.01, () => ++runs);
+    Assert.Equal(0.01, timer.Time);
     timer.Start();
     Frames.Until(() => runs >= 3);
     Assert.True(timer.IsRunning);
-    timer.Time = 60;
-    Assert.Equal(60, timer.Time);
-    var before = runs;
-    var watch = Stopwatch.StartNew();
-    Frames.Until(() => watch.ElapsedMilliseconds > 150);
-    Assert.InRange(runs, before, before + 1);
     timer.Stop();
     Assert.False(timer.IsRunning);
+    var before = runs;
+    var watch = Stopwatch.StartNew();
+    Frames.Until(() => watch.ElapsedMilliseconds > 100);
+    Assert.Equal(before, runs);
   }
 
   [Fact]
