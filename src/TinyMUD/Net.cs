@@ -120,9 +120,9 @@ namespace TinyMUD
           return;
         }
 
-        var handler = new NetHandler(this, socket, CreateCodec());
         Loop.Idle(() =>
         {
+          var handler = new NetHandler(this, socket, CreateCodec());
           callback(handler, null);
           Task.Run(handler.Receive);
         });
