@@ -100,7 +100,15 @@ namespace UnityEngine.Audio
       exposed = exposedNames.Where(n => n.Trim() != "").ToDictionary(n => n.Trim(), n => 0f);
     }
 
-    public AudioMixerGroup outputAudioMixerGroup { get; } = new AudioMixerGroup();
+    readonly AudioMixerGroup master = new AudioMixerGroup { name = "Master" };
+
+    /// <summary>
+    /// The stand-in's mixer holds its master group alone.
+    /// </summary>
+    public AudioMixerGroup[] FindMatchingGroups(string subPath)
+    {
+      return master.name.StartsWith(subPath) ? new[] { master } : new AudioMixerGroup[0];
+    }
 
     /// <summary>
     /// False, and nothing set, when the mixer exposes no parameter of that name.

@@ -86,8 +86,11 @@ public class AudioTests
   {
     Frames.Wav("Music/theme", 1);
     Frames.Run();
+    Audio.enabledMusic = false;
     Audio.PlayMusic("Music/theme");
     var music = UnityEngine.Object.FindObjectsOfType<AudioSource>().Single(s => s.gameObject.name == "Music");
+    Assert.True(music.mute);
+    Audio.enabledMusic = true;
     Frames.Run(1, 5);
     Assert.True(music.isPlaying);
     Assert.Equal("theme", music.clip.name);

@@ -10,14 +10,17 @@ namespace Module
 		// --------------- Audio Source ---------------
 
 		static AudioSource musicsource;
+		static bool musicmute;
 
 		public static bool enabledMusic {
 			get {
-				// Reports music as enabled until the first PlayMusic creates the source.
-				return (musicsource == null) ? true : !musicsource.mute;
+				// Until the first PlayMusic creates the source, reports the value kept for it.
+				return (musicsource == null) ? !musicmute : !musicsource.mute;
 			}
 			set {
-				musicsource.mute = !value;
+				musicmute = !value;
+				if(musicsource != null)
+					musicsource.mute = musicmute;
 			}
 		}
 
@@ -59,6 +62,7 @@ namespace Module
 				musicsource = music.AddComponent<AudioSource>();
 				musicsource.spatialBlend = 0;
 				musicsource.spatialize = false;
+				musicsource.mute = musicmute;
 			} else {
 				musicsource.Stop();
 			}
@@ -111,7 +115,7 @@ namespace Module
 				}
 				// Routing through the mixer group is what lets enabledEffect mute sources already
 				// in the pool.
-				a.outputAudioMixerGroup = Mixer.outputAudioMixerGroup;
+				a.outputAudioMixerGroup = Mixer.FindMatchingGroups("Master")[0];
 
 				return a;
 			}
