@@ -14,8 +14,8 @@ namespace Module
 
 		public static bool enabledMusic {
 			get {
-				// Until the first PlayMusic creates the source, reports the value kept for it.
-				return (musicsource == null) ? !musicmute : !musicsource.mute;
+				// The source, once PlayMusic creates it, is muted only through the setter.
+				return !musicmute;
 			}
 			set {
 				musicmute = !value;
