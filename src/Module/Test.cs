@@ -3,18 +3,18 @@ using UnityEngine;
 
 namespace Module
 {
-    using Void = UnityEngine.Object;
+    using Object = UnityEngine.Object;
 
     public class Test : MonoBehaviour
     {
         void Start()
         {
-            Void.DontDestroyOnLoad(gameObject);
-            foreach(var child in Void.FindObjectsOfType<GameObject>())
+            Object.DontDestroyOnLoad(gameObject);
+            foreach(var child in Object.FindObjectsOfType<GameObject>())
             {
                 if(child.transform.parent == null)
                 {
-                    Void.DontDestroyOnLoad(child);
+                    Object.DontDestroyOnLoad(child);
                 }
             }
 
