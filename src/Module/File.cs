@@ -12,8 +12,8 @@ namespace Module {
 		/// <summary>
 		/// Every lookup tries the persistent copy first and falls back to the streaming copy.
 		/// </summary>
-		private static readonly string Streaming = Path.Streaming + "files/";
-		private static readonly string Persistent = Path.Persistent + "files/";
+		private static readonly string Streaming = Path.Streaming + DIR + "/";
+		private static readonly string Persistent = Path.Persistent + DIR + "/";
 		private static readonly Dictionary<uint, string> list = new Dictionary<uint, string>();
 		private static readonly Dictionary<uint, Callback> async_requests = new Dictionary<uint, Callback>();
 		private static readonly byte[] Empty = new byte[0];
